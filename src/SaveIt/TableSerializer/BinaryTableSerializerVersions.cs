@@ -310,4 +310,77 @@ namespace SaveIt.TableSerializer.BinaryTableSerializerVersions
             throw new SaveItInvalidDataException( "Unknown type '" + type.GetSaveItTypeName( ) + "'." );
         }
     }
+
+    /// <summary>
+    /// Format 1.0: the objects of the table, each with its id, type name and properties.
+    /// </summary>
+    class V1Dot0
+    {
+        public static void Serialize ( BinaryWriter writer, SerializableTable table )
+        {
+            writer.Write( table.Objects.Count );
+            foreach ( SerializableObject obj in table.Objects )
+                SerializeObject( writer, obj );
+        }
+
+        public static SerializableTable Deserialize ( BinaryReader reader )
+        {
+            var table = new SerializableTable( );
+            int count = reader.ReadInt32( );
+            for ( int i = 0; i < count; i++ )
+                table.Objects.Add( DeserializeObject( reader ) );
+
+            return table;
+        }
+
+        public static void SerializeObject ( BinaryWriter writer, SerializableObject obj )
+        {
+            writer.Write( obj.Id );
+            writer.Write( obj.TypeName );
+            writer.Write( obj.Properties.Count );
+
+            foreach ( Property property in obj.Properties )
+            {
+                writer.Write( property.Name );
+
+                if ( property.Reference != null )
+                {
+                    writer.Write( ( byte )2 );
+                    writer.Write( property.Reference.Value );
+                }
+                else if ( property.Value != null )
+                {
+                    writer.Write( ( byte )1 );
+                    writer.Write( property.TypeName );
+                    Helper.WriteValue( property.Value, writer );
+                }
+                else
+                    writer.Write( ( byte )0 );
+            }
+        }
+
+        public static SerializableObject DeserializeObject ( BinaryReader reader )
+        {
+            var obj = new SerializableObject( reader.ReadInt32( ), reader.ReadString( ) );
+            int count = reader.ReadInt32( );
+
+            for ( int i = 0; i < count; i++ )
+            {
+                var property = new Property { Name = reader.ReadString( ) };
+                byte kind = reader.ReadByte( );
+
+                if ( kind == 2 )
+                    property.Reference = reader.ReadInt32( );
+                else if ( kind == 1 )
+                {
+                    property.TypeName = reader.ReadString( );
+                    property.Value = Helper.ReadValue( reader, Type.GetType( property.TypeName ) );
+                }
+
+                obj.Properties.Add( property );
+            }
+
+            return obj;
+        }
+    }
 }

@@ -32,7 +32,7 @@ namespace SaveIt.TypeSerializer
 			SerializeMembers (what, context, null);
 		}
 		
-		protected void SerializeMembers (object what, SaveContext context, IEnumerable<string> forbiddenMemberNames)
+		protected void SerializeMembers (object what, SaveContext context, IEnumerable<string> forbiddenMemberNames = null)
 		{
 			// Fields
 			foreach (FieldInfo field in GetFields(what.GetType())) {
@@ -71,7 +71,7 @@ namespace SaveIt.TypeSerializer
 			DeserializeMembers (instance, context, null);
 		}
 		
-		protected void DeserializeMembers (object instance, LoadContext context, IEnumerable<string> forbiddenMemberNames)
+		protected void DeserializeMembers (object instance, LoadContext context, IEnumerable<string> forbiddenMemberNames = null)
 		{
 			// Fields
 			foreach (FieldInfo field in GetFields(instance.GetType())) {

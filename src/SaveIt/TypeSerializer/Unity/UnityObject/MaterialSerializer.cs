@@ -50,7 +50,7 @@ namespace SaveIt.TypeSerializer.Unity.UnityObject
 
         protected override object CreateInstance ( LoadContext context, Type type )
         {
-            var shader = context.Load< Shader>( "[member:shader]" );
+            var shader = context.Load< Shader>( "member:shader" );
             var material = new Material( shader );
 
             return material;

@@ -196,7 +196,8 @@ namespace SaveIt
 				if (what != null) {
 					Type type = what is Type ? typeof(Type) : what.GetType ();
 
-					if (IsInlineValue (type)) {
+					// Arrays with null elements go to the table, as inline values have no nulls
+					if (IsInlineValue (type) && !(what is Array && ((Array)(object)what).Cast<object> ().Contains (null))) {
 						property.Value = what;
 						property.TypeName = CreateTypeName (type);
 					} else {

@@ -13,6 +13,7 @@ namespace SaveIt.Tests
     {
         public string Name;
         public int[ ] Values;
+        public string[ ] Tags;
         public float[ , ] Grid;
         public int[ ][ ] Jagged;
         public Vector3 Position;
@@ -70,7 +71,7 @@ namespace SaveIt.Tests
         [Fact]
         public void GraphWithSharedInstancesAndCyclesRoundTrips( )
         {
-            Node a = new Node { Name = "a", Values = new[ ] { 1, 2 }, Grid = new float[ , ] { { 1, 2, 3 }, { 4, 5, 6 } },
+            Node a = new Node { Name = "a", Values = new[ ] { 1, 2 }, Tags = new[ ] { "x", null }, Grid = new float[ , ] { { 1, 2, 3 }, { 4, 5, 6 } },
                 Jagged = new[ ] { new[ ] { 7 }, new[ ] { 8, 9 } }, Position = new Vector3( 1, 2, 3 ), Tint = new Color32( 1, 2, 3, 4 ),
                 Day = DayOfWeek.Friday, Kind = typeof( Node ) };
             Node b = new Node { Name = "b", Next = a };
@@ -82,6 +83,7 @@ namespace SaveIt.Tests
 
             Assert.Equal( "a", loaded.Name );
             Assert.Equal( new[ ] { 1, 2 }, loaded.Values );
+            Assert.Equal( new[ ] { "x", null }, loaded.Tags );
             Assert.Equal( a.Grid, loaded.Grid );
             Assert.Equal( new[ ] { 8, 9 }, loaded.Jagged[ 1 ] );
             Assert.Equal( a.Position, loaded.Position );

@@ -50,6 +50,9 @@ namespace SaveIt.Tests
             prefab.GetComponent< Saveable>( ).ComponentsToIgnore.Add( typeof( Camera ) );
             prefab.AddComponent< Camera>( );
             Resources.Register( "Crate", prefab );
+            GameObject barrel = new GameObject( "Barrel" );
+            barrel.AddComponent< Saveable>( ).Prefab = barrel;
+            Resources.Register( "Barrel", barrel );
             Material paint = new Material( Shader.Find( "Diffuse" ) ) { name = "Paint" };
 
             GameObject root = BuildLevel( "SceneRoundTrip", prefab, paint );
@@ -59,9 +62,11 @@ namespace SaveIt.Tests
             mover.Hidden = 7;
             mover.Target = GameObject.Find( "Other" ).transform;
             mover.Paint = paint;
+            root.AddComponent< Mover>( ).Speed = 6;
             root.AddComponent< AudioSource>( ).Play( );
             GameObject crate = ( GameObject )UnityEngine.Object.Instantiate( prefab );
             crate.GetComponent< Camera>( ).fieldOfView = 10;
+            ( ( GameObject )UnityEngine.Object.Instantiate( barrel ) ).transform.localPosition = new Vector3( 4, 5, 6 );
 
             var created = new List< string>( );
             GameObjectSerializer.Created = ( go, id ) => created.Add( go.name );
@@ -73,13 +78,14 @@ namespace SaveIt.Tests
             Assert.True( root.active );
             Assert.Equal( new Vector3( 1, 2, 3 ), root.transform.localPosition );
             Assert.Equal( "Child", root.transform.GetChild( 0 ).name );
+            Assert.Equal( new[ ] { 5f, 6f }, root.GetComponents< Mover>( ).Select( m => m.Speed ) );
             mover = root.GetComponent< Mover>( );
-            Assert.Equal( 5, mover.Speed );
             Assert.Equal( 7, mover.Hidden );
             Assert.Same( GameObject.Find( "Other" ).transform, mover.Target );
             Assert.Same( paint, mover.Paint );
             Assert.True( root.GetComponent< AudioSource>( ).isPlaying );
             Assert.Equal( 60, GameObject.Find( "Crate(Clone)" ).GetComponent< Camera>( ).fieldOfView );
+            Assert.Equal( new Vector3( 4, 5, 6 ), GameObject.Find( "Barrel(Clone)" ).transform.localPosition );
             Assert.Contains( "Crate(Clone)", created );
             Assert.Contains( "Child", created );
         }
@@ -87,7 +93,9 @@ namespace SaveIt.Tests
         [Fact]
         public void SceneRoundTripKeepsEngineComponents( )
         {
-            GameObject root = BuildLevel( "EngineComponents" );
+            Mesh builtInCube = new Mesh { name = "$Cube" }; // a game's entry for Unity's cube
+            GameObject root = BuildLevel( "EngineComponents", builtInCube );
+            GameObject.Find( "Child" ).AddComponent< MeshFilter>( ).sharedMesh = new Mesh { name = "Cube Instance" };
             Texture2D texture = new Texture2D( 2, 1 );
             texture.SetPixels( new[ ] { new Color( 1, 0, 0, 1 ), new Color( 0, 1, 0, 1 ) } );
             Mover mover = root.AddComponent< Mover>( );
@@ -108,6 +116,7 @@ namespace SaveIt.Tests
             Assert.Equal( new Color( 0, 0, 1, 1 ), paint.color );
             Assert.Equal( texture.GetPixels( ), ( ( Texture2D )paint.mainTexture ).GetPixels( ) );
             Assert.Equal( "Blade", root.GetComponent< MeshFilter>( ).sharedMesh.name );
+            Assert.Same( builtInCube, GameObject.Find( "Child" ).GetComponent< MeshFilter>( ).sharedMesh );
             Assert.Equal( 30, root.GetComponent< Camera>( ).fieldOfView );
             ParticleSystem.Particle[ ] particles = new ParticleSystem.Particle[ 1 ];
             root.GetComponent< ParticleSystem>( ).GetParticles( particles );

@@ -151,17 +151,17 @@ namespace UnityEngine
 
         public T GetComponent< T > ( ) { return components.OfType< T >( ).FirstOrDefault( ); }
 
-        public Component GetComponent ( Type type )
-        {
-            return type == null ? null : components.FirstOrDefault( c => type.IsInstanceOfType( c ) );
-        }
-
         public Component GetComponent ( string className )
         {
             return components.FirstOrDefault( c => c.GetType( ).Name == className );
         }
 
         public T[ ] GetComponents< T > ( ) { return components.OfType< T >( ).ToArray( ); }
+
+        public Component[ ] GetComponents ( Type type )
+        {
+            return components.Where( c => type != null && type.IsInstanceOfType( c ) ).ToArray( );
+        }
 
         public T AddComponent< T > ( ) where T : Component { return ( T )AddComponent( typeof( T ) ); }
 

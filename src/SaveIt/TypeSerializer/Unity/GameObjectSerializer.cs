@@ -40,7 +40,7 @@ namespace SaveIt.TypeSerializer.Unity
                 ResourceEntry prefab = context.ResourceEntries.FirstOrDefault(
                     ( entry ) => entry.Name == saveable.Prefab.name && entry.TypeName == typeof( GameObject ).FullName );
 
-                context.Save( prefab.Name, "[PrefabPath]" );
+                context.Save( prefab != null ? prefab.Name : saveable.Prefab.name, "[PrefabPath]" );
             }
 
 
@@ -173,7 +173,7 @@ namespace SaveIt.TypeSerializer.Unity
                 if ( typeName[ 0 ] == '$' )
                     component = instance.GetComponent( typeName.Remove( 0, 1 ) );
                 else
-                    component = instance.GetComponent( System.Type.GetType( typeName ) );
+                    component = instance.GetComponents( System.Type.GetType( typeName ) ).Except( components ).FirstOrDefault( );
 
 
                 if ( component == null )
@@ -214,7 +214,7 @@ namespace SaveIt.TypeSerializer.Unity
                 if ( typeName[ 0 ] == '$' )
                     component = instance.GetComponent( typeName.Remove( 0, 1 ) );
                 else
-                    component = instance.GetComponent( System.Type.GetType( typeName ) );
+                    component = instance.GetComponents( System.Type.GetType( typeName ) ).Except( components ).FirstOrDefault( );
 
                 if ( component != null )
                     components.Add( component );

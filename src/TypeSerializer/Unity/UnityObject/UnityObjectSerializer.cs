@@ -152,7 +152,7 @@ namespace SaveIt.TypeSerializer.Unity.UnityObject
 				return false;	
 			}
 			
-			return false;
+			return true;
 		}
 		
 		public bool CanGetInstanceFromSaveItComponent (ContextBase context, Type type, string name)

@@ -140,8 +140,8 @@ namespace SaveIt.TableSerializer.BinaryTableSerializerVersions
                 object value = ReadValue( reader, elementType );
                 values.Add( value );
             }
-            int ind = 0;
-            values.ToArray( ).Dimensionalize( array, 0, ref ind );
+            int index = 0;
+            values.ToArray( ).Dimensionalize( array, 0, ref index );
             return array;
         }
 

@@ -56,16 +56,16 @@ namespace SaveIt.TableSerializer
 
 			if(useCompression || !string.IsNullOrEmpty(password))
 			{
-				var textStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(stream);
+				var zipStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(stream);
 				if(!string.IsNullOrEmpty(password))
 				{
-					textStream.Password = password;
+					zipStream.Password = password;
 				}
 
-				textStream.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("main"));
-				SerializeToStream(textStream, table);
+				zipStream.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("main"));
+				SerializeToStream(zipStream, table);
 
-				textStream.Finish();
+				zipStream.Finish();
 			}
 			else
 			{
@@ -80,14 +80,14 @@ namespace SaveIt.TableSerializer
 
 			if(useCompression || !string.IsNullOrEmpty(password))
 			{
-				var textStream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(stream);
+				var zipStream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(stream);
 				if(!string.IsNullOrEmpty(password))
 				{
-					textStream.Password = password;
+					zipStream.Password = password;
 				}
 
-				textStream.GetNextEntry();
-				return DeserializeFromStream(textStream);
+				zipStream.GetNextEntry();
+				return DeserializeFromStream(zipStream);
 			}
 			else
 			{

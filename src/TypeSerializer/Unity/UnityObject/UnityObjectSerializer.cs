@@ -115,7 +115,7 @@ namespace SaveIt.TypeSerializer.Unity.UnityObject
 
 			// Collect Unity internal resources
 			if (primitives == null){
-				GameObject[] pos = {
+				GameObject[] primitiveObjects = {
 					GameObject.CreatePrimitive (PrimitiveType.Capsule),
 					GameObject.CreatePrimitive (PrimitiveType.Cube),
 					GameObject.CreatePrimitive (PrimitiveType.Cylinder),
@@ -124,7 +124,7 @@ namespace SaveIt.TypeSerializer.Unity.UnityObject
 				};
 				
 				List<UnityEngine.Object> primitivesList = new List<UnityEngine.Object>();
-				foreach (GameObject go in pos) {
+				foreach (GameObject go in primitiveObjects) {
 					primitivesList.Add (go.GetComponent<MeshFilter> ().sharedMesh);
 					UnityEngine.Object.DestroyImmediate (go);
 				}

@@ -197,7 +197,7 @@ namespace SaveIt
 					Type type = what is Type ? typeof(Type) : what.GetType ();
 
 					// Arrays with null elements go to the table, as inline values have no nulls
-					if (IsInlineValue (type) && !(what is Array && ((Array)(object)what).Cast<object> ().Contains (null))) {
+					if (IsInlineValue (type) && !(what is Array array && array.Cast<object> ().Contains (null))) {
 						property.Value = what;
 						property.TypeName = CreateTypeName (type);
 					} else {

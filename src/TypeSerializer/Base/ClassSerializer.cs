@@ -77,12 +77,11 @@ namespace SaveIt.TypeSerializer
 			foreach (FieldInfo field in GetFields(instance.GetType())) {
 				if (forbiddenMemberNames != null && forbiddenMemberNames.Contains (field.Name)) continue;
 				
-				FieldInfo fieldTmp = field;
-				string key = "member:" + fieldTmp.Name;
+				string key = "member:" + field.Name;
 				
 				if (context.Exists(key)) {
 					context.Load(key, delegate(object value) {
-						try{ fieldTmp.SetValue (instance, value); }
+						try{ field.SetValue (instance, value); }
 						catch{ Debug.LogError (instance.GetType().Name + ": " + key + " : " + instance); }
 					});
 				}
@@ -92,12 +91,11 @@ namespace SaveIt.TypeSerializer
 			foreach (PropertyInfo property in GetProperties(instance.GetType())) {
 				if (forbiddenMemberNames != null && forbiddenMemberNames.Contains (property.Name)) continue;
 				
-				PropertyInfo propertyTmp = property;
-				string key = "member:" + propertyTmp.Name;
+				string key = "member:" + property.Name;
 				
 				if (context.Exists(key)) {
 					context.Load(key, delegate(object value) {
-						try{ propertyTmp.SetValue (instance, value, null); }
+						try{ property.SetValue (instance, value, null); }
 						catch{ Debug.LogError (instance.GetType().Name + ": " + key + " : " + instance); }
 					});
 				}
@@ -106,12 +104,10 @@ namespace SaveIt.TypeSerializer
 		
 		public virtual List<string> FindSerializableMemberNames (Type type)
 		{
-			var members = new List<string>();
-			
 			IEnumerable<PropertyInfo> properties = GetProperties(type);
 			IEnumerable<FieldInfo> fields = GetFields(type);
 			
-			members = properties.Select(prop => prop.Name).Union(fields.Select(field => field.Name)).ToList();
+			var members = properties.Select(prop => prop.Name).Union(fields.Select(field => field.Name)).ToList();
 			
 			return members;
 		}
